@@ -1,0 +1,146 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using LibGit2Sharp;
+using LibGit2Sharp.Handlers;
+
+namespace AldeRo.Logic
+{
+    public class GitManager : IDisposable
+    {
+        private readonly Repository _repository;
+        private readonly UsernamePasswordCredentials _credentialsProvider;
+        private readonly Signature _signature;
+        
+        public GitManager(string repositoryUrl)
+        {
+            _credentialsProvider = new UsernamePasswordCredentials
+            {
+                Username = GitSettingsManager.Settings["git:Username"],
+                Password = GitSettingsManager.Settings["git:Password"]
+            };
+            _signature = new Signature(GitSettingsManager.Settings["git:SignatureName"],
+                GitSettingsManager.Settings["git:SignatureEmail"], DateTimeOffset.UtcNow);
+
+            _repository = GetRepository(repositoryUrl);
+        }
+
+        public GitManager(string repositoryUrl, string username, string password)
+        {
+            _credentialsProvider = new UsernamePasswordCredentials
+            {
+                Username = username,
+                Password = password
+            };
+            _signature = new Signature(GitSettingsManager.Settings["git:SignatureName"],
+                GitSettingsManager.Settings["git:SignatureEmail"], DateTimeOffset.UtcNow);
+
+            _repository = GetRepository(repositoryUrl);
+        }
+
+        #region branch handling
+
+        public void FetchVersion(string branchName)
+        {
+            //poll from origin
+            var fetchOptions = new FetchOptions { CredentialsProvider = (url, name, types) => _credentialsProvider };
+            foreach (var remote in _repository.Network.Remotes)
+            {
+                _repository.Network.Fetch(remote, fetchOptions);
+            }
+            var remoteBranch = _repository.Branches[$"origin/{branchName}"];
+
+            //if branch does not exists remotely
+            if (remoteBranch == null) return;
+
+            //if there is no local branch, create it
+            var localBranch = _repository.Branches[branchName] ??
+                              _repository.CreateBranch(branchName, remoteBranch.Tip);
+
+            //track origin branch
+            _repository.Branches.Update(localBranch,
+                brnch => brnch.TrackedBranch = remoteBranch.CanonicalName);
+
+            var mergeOptions = new MergeOptions { MergeFileFavor = MergeFileFavor.Theirs, FileConflictStrategy = CheckoutFileConflictStrategy.Theirs };
+            var pullOptions = new PullOptions { FetchOptions = fetchOptions, MergeOptions = mergeOptions };
+
+            _repository.Network.Pull(_signature, pullOptions);
+
+            //switch branch foreach git command
+            var branch = _repository.Branches[branchName];
+            _repository.Checkout(branch, new CheckoutOptions
+            {
+                CheckoutModifiers = CheckoutModifiers.Force
+            });
+
+            //pull double time to fix refs
+            _repository.Network.Pull(_signature, pullOptions);
+
+            //clear untracked files fromm the working directory
+            _repository.RemoveUntrackedFiles();
+        }
+
+        public void CreateBranch(string branchName)
+        {
+            try
+            {
+                _repository.Branches.Remove(_repository.Branches[branchName]);
+            }
+            catch (Exception e)
+            {
+                Debug.WriteLine(e);
+            }
+
+            var branch = _repository.CreateBranch(branchName, _signature);
+
+            //track against master branch
+            _repository.Branches.Update(branch,
+                b => b.Remote = _repository.Branches["master"].Remote.Name,
+                b => b.UpstreamBranch = branch.CanonicalName);
+
+            var pusOptions = new PushOptions { CredentialsProvider = (url, name, types) => _credentialsProvider };
+            _repository.Network.Push(branch, pusOptions);
+        }
+
+        #endregion
+
+        #region private methods
+
+        private Repository GetRepository(string repositoryUrl)
+        {
+            var workspace = GitSettingsManager.Settings["git:LocalRepository"];
+            Repository repository;
+            try
+            {
+                repository = new Repository(workspace);
+            }
+            catch (RepositoryNotFoundException)
+            {
+                //clear out directory
+                try
+                {
+                    Directory.Delete(workspace, true);
+                }
+                catch (Exception)
+                {
+                    // ignored
+                }
+                var cloneOptions = new CloneOptions { CredentialsProvider = (url, name, types) => _credentialsProvider };
+                Repository.Clone(repositoryUrl, workspace, cloneOptions);
+                repository = new Repository(workspace);
+            }
+
+            return repository;
+        }
+
+        #endregion
+
+        #region unmanaged resource disposing
+
+        public void Dispose()
+        {
+            _repository.Dispose();
+        }
+        #endregion
+    }
+}

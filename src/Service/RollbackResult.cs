@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace AldeRo.Service
+{
+    [DataContract]
+    public class RollbackResult
+    {
+        [DataMember]
+        public bool Status { get; set; }
+    }
+}

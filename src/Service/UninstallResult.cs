@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace AldeRo.Service
+{
+    [DataContract]
+    public class UninstallResult
+    {
+        [DataMember]
+        public bool Status { get; set; }
+    }
+}
