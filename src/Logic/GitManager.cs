@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using LibGit2Sharp;
 using LibGit2Sharp.Handlers;
 
@@ -46,7 +47,7 @@ namespace AldeRo.Logic
             var fetchOptions = new FetchOptions { CredentialsProvider = (url, name, types) => _credentialsProvider };
             foreach (var remote in _repository.Network.Remotes)
             {
-                _repository.Network.Fetch(remote, fetchOptions);
+                Commands.Fetch(_repository, remote.Name, remote.FetchRefSpecs.Select(spec => spec.Specification), fetchOptions, null);
             }
             var remoteBranch = _repository.Branches[$"origin/{branchName}"];
 
@@ -64,17 +65,17 @@ namespace AldeRo.Logic
             var mergeOptions = new MergeOptions { MergeFileFavor = MergeFileFavor.Theirs, FileConflictStrategy = CheckoutFileConflictStrategy.Theirs };
             var pullOptions = new PullOptions { FetchOptions = fetchOptions, MergeOptions = mergeOptions };
 
-            _repository.Network.Pull(_signature, pullOptions);
+            Commands.Pull(_repository, _signature, pullOptions);
 
             //switch branch foreach git command
             var branch = _repository.Branches[branchName];
-            _repository.Checkout(branch, new CheckoutOptions
+            Commands.Checkout(_repository, branch, new CheckoutOptions
             {
                 CheckoutModifiers = CheckoutModifiers.Force
             });
 
             //pull double time to fix refs
-            _repository.Network.Pull(_signature, pullOptions);
+            Commands.Pull(_repository, _signature, pullOptions);
 
             //clear untracked files fromm the working directory
             _repository.RemoveUntrackedFiles();
@@ -91,11 +92,11 @@ namespace AldeRo.Logic
                 Debug.WriteLine(e);
             }
 
-            var branch = _repository.CreateBranch(branchName, _signature);
+            var branch = _repository.CreateBranch(branchName);
 
             //track against master branch
             _repository.Branches.Update(branch,
-                b => b.Remote = _repository.Branches["master"].Remote.Name,
+                b => b.Remote = _repository.Branches["master"].RemoteName,
                 b => b.UpstreamBranch = branch.CanonicalName);
 
             var pusOptions = new PushOptions { CredentialsProvider = (url, name, types) => _credentialsProvider };
@@ -125,7 +126,7 @@ namespace AldeRo.Logic
                 {
                     // ignored
                 }
-                var cloneOptions = new CloneOptions { CredentialsProvider = (url, name, types) => _credentialsProvider };
+                var cloneOptions = new CloneOptions { FetchOptions = { CredentialsProvider = (url, name, types) => _credentialsProvider } };
                 Repository.Clone(repositoryUrl, workspace, cloneOptions);
                 repository = new Repository(workspace);
             }
