@@ -36,6 +36,7 @@ namespace AldeRo.Logic
 
         public static void RemoveBackup(Model.Action action)
         {
+            if (action.BackupDirectory == null) return;
             RemoveFiles(action.BackupDirectory);
         }
 
@@ -45,6 +46,7 @@ namespace AldeRo.Logic
 
             if (sourceFolder == null)
                 return;
+            Directory.CreateDirectory(targetFolder);
 
             //clone directories
             foreach (var dirPath in Directory.GetDirectories(sourceFolder, "*", SearchOption.AllDirectories).Where(fl => fl != null && !fl.Contains(".git")))

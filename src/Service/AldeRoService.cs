@@ -123,9 +123,6 @@ namespace AldeRo.Service
             }
 
 
-            using (var manager = new GitManager(product.RepositoryUrl))
-                manager.FetchVersion(version.VersionName);
-
             var action = new Model.Action
             {
                 DatePerformed = DateTime.Now,
@@ -133,6 +130,10 @@ namespace AldeRo.Service
                 ToVersion = version
             };
             action.BackupDirectory = GitFileSystemManager.Backup(product, action);
+
+            using (var manager = new GitManager(product.RepositoryUrl))
+                manager.FetchVersion(version.VersionName);
+
             if (existingProduct != null) product.ActionHistory = existingProduct.ActionHistory;
             product.ActionHistory.Add(action);
             product.InstalledVersion = version;
