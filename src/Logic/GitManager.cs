@@ -114,6 +114,13 @@ namespace AldeRo.Logic
             try
             {
                 repository = new Repository(workspace);
+
+                //the workspace holds another product's repository
+                if (repository.Network.Remotes["origin"]?.Url != repositoryUrl)
+                {
+                    repository.Dispose();
+                    throw new RepositoryNotFoundException($"{workspace} is not a clone of {repositoryUrl}");
+                }
             }
             catch (RepositoryNotFoundException)
             {

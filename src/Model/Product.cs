@@ -44,7 +44,7 @@ namespace AldeRo.Model
 
         public override string ToString()
         {
-            return $"Product {Name} with {InstalledVersion}, has {AvailableVersions.Count} other versions available.";
+            return $"Product {Name} with {InstalledVersion}, has {AvailableVersions?.Count ?? 0} other versions available.";
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using AldeRo.Logic;
 using AldeRo.Model;
 
@@ -176,10 +178,13 @@ namespace AldeRo.Service
 
         public AuthenticateResult Authenticate(AuthenticateInformation authenticateInformation)
         {
+            var settings = GitSettingsManager.Settings;
+            var verified = authenticateInformation.Username == settings["git:Username"] &&
+                           authenticateInformation.Password == settings["git:Password"];
             var result = new AuthenticateResult
             {
-                Key = authenticateInformation.Username + authenticateInformation.Password,
-                Status = true
+                Key = verified ? Convert.ToBase64String(SHA256.Create().ComputeHash(Encoding.UTF8.GetBytes(authenticateInformation.Username + authenticateInformation.Password))) : null,
+                Status = verified
             };
 
             return result;

@@ -11,12 +11,13 @@ namespace AldeRo.Tests
 {
     /// <summary>
     /// Hosts a copy of the web root with run.sh on a free loopback port; its working copy
-    /// and a bare git remote lie in a temporary folder.
+    /// and two bare git remotes lie in a temporary folder.
     /// </summary>
     public class ServiceFixture : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "aldero-tests-" + Guid.NewGuid().ToString("N"));
         public string Remote => Path.Combine(Root, "remote");
+        public string OtherRemote => Path.Combine(Root, "other");
         public string Workspace => Path.Combine(Root, "workspace");
         private string Seed => Path.Combine(Root, "seed");
         private readonly Process _host;
@@ -43,6 +44,7 @@ namespace AldeRo.Tests
             Run("git", $"init -q --bare --initial-branch=master {Remote}");
             Run("git", $"clone -q {Remote} {Seed}");
             Commit("master", "v0");
+            Run("git", $"clone -q --bare {Remote} {OtherRemote}");
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -34,9 +34,9 @@ namespace AldeRo.Tests
         private XElement Product(string list, string name) =>
             Named(Named(_service.Call("Available"), list).Single(), "Product").SingleOrDefault(product => Value(product, "Name") == name);
 
-        private string CreateProduct(string name)
+        private string CreateProduct(string name, string remote = null)
         {
-            Assert.True(Status("Product", $"{{\"Name\":\"{name}\",\"RepositoryUrl\":\"{_service.Remote}\"}}"));
+            Assert.True(Status("Product", $"{{\"Name\":\"{name}\",\"RepositoryUrl\":\"{remote ?? _service.Remote}\"}}"));
             return Value(Product("Available", name), "Id");
         }
 
@@ -84,6 +84,11 @@ namespace AldeRo.Tests
             SetVersion(productId, "versioned", "set-1.0.0");
 
             Assert.Equal(new[] { "set-1.0.0" }, Named(Product("Available", "versioned"), "VersionName").Select(name => name.Value));
+
+            // a product on another remote: the working copy is cloned from it and the branch pushed there
+            var otherId = CreateProduct("other", _service.OtherRemote);
+            Assert.True(Status("SetVersion", $"{{\"ProductId\":\"{otherId}\",\"VersionName\":\"other-1.0.0\",\"VersionDescription\":\"test\"}}"));
+            Assert.True(File.Exists(Path.Combine(_service.OtherRemote, "refs", "heads", "other-1.0.0")));
         }
 
         [Fact]
@@ -137,12 +142,14 @@ namespace AldeRo.Tests
         }
 
         [Fact]
-        public void Authenticate_AnswersTheKeyItBuilds()
+        public void Authenticate_AcceptsTheConfiguredAccountOnlyAndKeepsThePasswordOutOfTheKey()
         {
-            var result = _service.Call("Authenticate", "{\"Username\":\"user\",\"Password\":\"secret\"}");
+            var result = _service.Call("Authenticate", "{\"Username\":\"aldero\",\"Password\":\"aldero\"}");
 
-            Assert.Equal("usersecret", Named(result, "Key").Single().Value);
             Assert.Equal("true", Named(result, "Status").Single().Value);
+            Assert.DoesNotContain("aldero", Named(result, "Key").Single().Value);
+            Assert.NotEmpty(Named(result, "Key").Single().Value);
+            Assert.False(Status("Authenticate", "{\"Username\":\"aldero\",\"Password\":\"wrong\"}"));
         }
 
         [Fact]
