@@ -21,11 +21,11 @@ namespace AldeRo.Logic
         {
             if (action.FromVersion == null) return null;
             var workspace = GitSettingsManager.Settings["git:LocalRepository"];
-            var backuPath = Path.Combine(Directory.GetParent(workspace).FullName, "backup", product.Name,
+            var backupPath = Path.Combine(Directory.GetParent(workspace).FullName, "backup", product.Name,
                 action.Id.ToString());
-            ClearAndCopy(workspace, backuPath);
+            ClearAndCopy(workspace, backupPath);
 
-            return backuPath;
+            return backupPath;
         }
 
         public static void Rollback(Model.Action action)

@@ -77,7 +77,7 @@ namespace AldeRo.Logic
             //pull double time to fix refs
             Commands.Pull(_repository, _signature, pullOptions);
 
-            //clear untracked files fromm the working directory
+            //clear untracked files from the working directory
             _repository.RemoveUntrackedFiles();
         }
 
@@ -99,8 +99,8 @@ namespace AldeRo.Logic
                 b => b.Remote = _repository.Branches["master"].RemoteName,
                 b => b.UpstreamBranch = branch.CanonicalName);
 
-            var pusOptions = new PushOptions { CredentialsProvider = (url, name, types) => _credentialsProvider };
-            _repository.Network.Push(branch, pusOptions);
+            var pushOptions = new PushOptions { CredentialsProvider = (url, name, types) => _credentialsProvider };
+            _repository.Network.Push(branch, pushOptions);
         }
 
         #endregion
