@@ -10,12 +10,12 @@ namespace AldeRo.Logic
     public class GitManager : IDisposable
     {
         private readonly Repository _repository;
-        private readonly UsernamePasswordCredentials _credentialsProvider;
+        private readonly UsernamePasswordCredentials _credentials;
         private readonly Signature _signature;
         
         public GitManager(string repositoryUrl)
         {
-            _credentialsProvider = new UsernamePasswordCredentials
+            _credentials = new UsernamePasswordCredentials
             {
                 Username = GitSettingsManager.Settings["git:Username"],
                 Password = GitSettingsManager.Settings["git:Password"]
@@ -28,7 +28,7 @@ namespace AldeRo.Logic
 
         public GitManager(string repositoryUrl, string username, string password)
         {
-            _credentialsProvider = new UsernamePasswordCredentials
+            _credentials = new UsernamePasswordCredentials
             {
                 Username = username,
                 Password = password
@@ -44,7 +44,7 @@ namespace AldeRo.Logic
         public void FetchVersion(string branchName)
         {
             //poll from origin
-            var fetchOptions = new FetchOptions { CredentialsProvider = (url, name, types) => _credentialsProvider };
+            var fetchOptions = new FetchOptions { CredentialsProvider = (url, name, types) => _credentials };
             foreach (var remote in _repository.Network.Remotes)
             {
                 Commands.Fetch(_repository, remote.Name, remote.FetchRefSpecs.Select(spec => spec.Specification), fetchOptions, null);
@@ -99,7 +99,7 @@ namespace AldeRo.Logic
                 b => b.Remote = _repository.Branches["master"].RemoteName,
                 b => b.UpstreamBranch = branch.CanonicalName);
 
-            var pushOptions = new PushOptions { CredentialsProvider = (url, name, types) => _credentialsProvider };
+            var pushOptions = new PushOptions { CredentialsProvider = (url, name, types) => _credentials };
             _repository.Network.Push(branch, pushOptions);
         }
 
@@ -133,7 +133,7 @@ namespace AldeRo.Logic
                 {
                     // ignored
                 }
-                var cloneOptions = new CloneOptions { FetchOptions = { CredentialsProvider = (url, name, types) => _credentialsProvider } };
+                var cloneOptions = new CloneOptions { FetchOptions = { CredentialsProvider = (url, name, types) => _credentials } };
                 Repository.Clone(repositoryUrl, workspace, cloneOptions);
                 repository = new Repository(workspace);
             }
