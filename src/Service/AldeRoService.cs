@@ -66,8 +66,8 @@ namespace AldeRo.Service
 
             //prune actions
             var indexOfAction = product.ActionHistory.IndexOf(action);
-            var actionsToRemove = product.ActionHistory.Count;
-            var actionsToUndo = product.ActionHistory.GetRange(indexOfAction, actionsToRemove - indexOfAction);
+            var actionCount = product.ActionHistory.Count;
+            var actionsToUndo = product.ActionHistory.GetRange(indexOfAction, actionCount - indexOfAction);
             foreach (var act in actionsToUndo)
             {
                 product.ActionHistory.Remove(act);
